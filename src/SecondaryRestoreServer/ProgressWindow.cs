@@ -39,7 +39,7 @@ namespace SecondaryRestoreServer
             progressBar1.Maximum = 1 + numResources;	// 1 extra for an install step.
 
             thread_ = new Thread(new ThreadStart(DoInstall));
-            thread_.Start();
+            Load += delegate { thread_.Start(); };
 		}
 
         ResourceManager resourceMan;
@@ -149,7 +149,7 @@ namespace SecondaryRestoreServer
         // Create a temporary non-random path to unpack prereqs into.
         string CreateTempPath()
         {
-            string path = System.IO.Path.GetTempPath() + "SecondaryRestoreServer\\";
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SecondaryRestoreServer") + System.IO.Path.DirectorySeparatorChar;
             System.IO.Directory.CreateDirectory(path);
             return path;
         }
@@ -276,7 +276,7 @@ namespace SecondaryRestoreServer
                 AddToLog("Waiting for all instances of VVServer.exe to exit");
                 foreach (Process process in processes)
                 {
-                    process.WaitForExit();
+                    while (!process.HasExited) Thread.Sleep(100);
                 }
             }
         }
