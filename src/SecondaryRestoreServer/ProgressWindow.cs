@@ -61,6 +61,12 @@ namespace SecondaryRestoreServer
             return ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentUICulture, true, true);
         }
 
+        // Once the user has closed the window, the install goes on without it.
+        new object Invoke(Delegate method, params object[] args)
+        {
+            return IsDisposed ? null : base.Invoke(method, args);
+        }
+
         delegate void SetTextCallback(string text);
         void SetLabelText(string text)
         {
@@ -241,10 +247,21 @@ namespace SecondaryRestoreServer
             Process proc = Process.Start(psi);
             proc.WaitForExit();
             int exitCode = proc.ExitCode;
+            proc.Dispose();
 
             if( exitCode == 3010 )
             {
 			    AddToLog( "Reboot required." );
+                exitCode = 0;
+            }
+            else if( exitCode == 1638 )
+            {
+                AddToLog( "A newer version is already installed." );
+                exitCode = 0;
+            }
+            else if( exitCode != 0 )
+            {
+                throw new Exception( "Visual C++ Redistributable install failed with exit code " + exitCode + "." );
             }
 
             IncrementProgress();
@@ -261,6 +278,7 @@ namespace SecondaryRestoreServer
             p.StartInfo.WorkingDirectory = path;
             p.Start();
             p.WaitForExit();
+            p.Dispose();
 
             AddToLog("SecondaryRestoreSrv.exe has closed");
         }
@@ -277,6 +295,7 @@ namespace SecondaryRestoreServer
                 foreach (Process process in processes)
                 {
                     while (!process.HasExited) Thread.Sleep(100);
+                    process.Dispose();
                 }
             }
         }
