@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -68,26 +69,52 @@ namespace SecondaryRestoreServer.Tests
             Assert.Equal("the user's own settings", File.ReadAllText(Path.Combine(Folder, "VaultDB.cfg")));
         }
 
-        [Fact]
-        public void RunningVVServerIsWaitedForBeforeCleanup()
+        // A copy of sleep named VVServer, started the way the installer meets it: not as its own child.
+        static Process[] StartVVServer()
         {
-            // A copy of sleep named VVServer, started the way the installer meets it: not as its own child.
             string vvserver = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VVServer");
             File.Copy("/bin/sleep", vvserver, true);
             Process.Start("/bin/sh", "-c \"'" + vvserver + "' 2 &\"").WaitForExit();
             Process[] running = Process.GetProcessesByName("VVServer");
             for (int tries = 0; running.Length == 0 && tries < 50; tries++)
             {
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
                 running = Process.GetProcessesByName("VVServer");
             }
             Assert.NotEmpty(running);
+            return running;
+        }
+
+        [Fact]
+        public void RunningVVServerIsWaitedForBeforeCleanup()
+        {
+            Process[] running = StartVVServer();
 
             Install(32);
 
             Assert.All(running, process => Assert.True(process.HasExited));
             Assert.Contains("Waiting for all instances of VVServer.exe to exit", File.ReadAllText(InstallLog));
             Assert.False(File.Exists(Path.Combine(Folder, "Activation.dll")));
+        }
+
+        [Fact]
+        public void ClosingTheWindowLetsTheInstallFinishWithoutIt()
+        {
+            StartVVServer();
+            Registry.SetValue(RuntimeKey, "Major", 14, RegistryValueKind.DWord);
+            Registry.SetValue(RuntimeKey, "Minor", 32, RegistryValueKind.DWord);
+            ProgressWindow window = new ProgressWindow();
+            Label label = window.Controls.OfType<Label>().Single();
+            label.TextChanged += delegate
+            {
+                if (label.Text.StartsWith("Waiting")) window.BeginInvoke(new MethodInvoker(window.Close));
+            };
+
+            Application.Run(window);
+
+            string extracted = Path.Combine(Folder, "Activation.dll");
+            for (int tries = 0; File.Exists(extracted) && tries < 100; tries++) Thread.Sleep(100);
+            Assert.False(File.Exists(extracted));
         }
 
         [Fact]
