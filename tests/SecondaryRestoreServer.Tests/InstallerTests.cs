@@ -23,11 +23,11 @@ namespace SecondaryRestoreServer.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry"));
         }
 
-        static void Install(int runtimeMinor)
+        static void Install(int runtimeMinor, ProgressWindow window = null)
         {
             Registry.SetValue(RuntimeKey, "Major", 14, RegistryValueKind.DWord);
             Registry.SetValue(RuntimeKey, "Minor", runtimeMinor, RegistryValueKind.DWord);
-            Application.Run(new ProgressWindow());
+            Application.Run(window ?? new ProgressWindow());
         }
 
         [Fact]
@@ -101,8 +101,6 @@ namespace SecondaryRestoreServer.Tests
         public void ClosingTheWindowLetsTheInstallFinishWithoutIt()
         {
             StartVVServer();
-            Registry.SetValue(RuntimeKey, "Major", 14, RegistryValueKind.DWord);
-            Registry.SetValue(RuntimeKey, "Minor", 32, RegistryValueKind.DWord);
             ProgressWindow window = new ProgressWindow();
             Label label = window.Controls.OfType<Label>().Single();
             label.TextChanged += delegate
@@ -110,7 +108,7 @@ namespace SecondaryRestoreServer.Tests
                 if (label.Text.StartsWith("Waiting")) window.BeginInvoke(new MethodInvoker(window.Close));
             };
 
-            Application.Run(window);
+            Install(32, window);
 
             string extracted = Path.Combine(Folder, "Activation.dll");
             for (int tries = 0; File.Exists(extracted) && tries < 100; tries++) Thread.Sleep(100);
