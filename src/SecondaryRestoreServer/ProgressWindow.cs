@@ -29,7 +29,6 @@ namespace SecondaryRestoreServer
             int numResources = 0;
             foreach (DictionaryEntry entry in GetResourceEntries())
             {
-                string key = entry.Key.ToString();
                 if (entry.Value is byte[])
                 {
                     numResources++;
@@ -49,9 +48,8 @@ namespace SecondaryRestoreServer
             {
                 if (resourceMan == null)
                 {
-                    ResourceManager temp = new ResourceManager("SecondaryRestoreServer.Properties.Resources.release",
+                    resourceMan = new ResourceManager("SecondaryRestoreServer.Properties.Resources.release",
                         typeof(Properties.Resources_release).Assembly);
-                    resourceMan = temp;
                 }
                 return resourceMan;
             }
@@ -121,7 +119,7 @@ namespace SecondaryRestoreServer
             }
 
             // OK, we have a temporary directory we can use -- Create a log file, and log all the details.
-            using (StreamWriter log = log_ = File.AppendText(path + "RestoreServerInstall.log"))
+            using (log_ = File.AppendText(path + "RestoreServerInstall.log"))
             {
                 AddToLog("-------------------------------------------");
 
@@ -198,15 +196,14 @@ namespace SecondaryRestoreServer
         {
             bool retval = false;
 
-            string key = RUNTIME_REG_KEY;
             int major = 0;
             int minor = 0;
-            object majorObj = Microsoft.Win32.Registry.GetValue(key, "Major", 0);
+            object majorObj = Microsoft.Win32.Registry.GetValue(RUNTIME_REG_KEY, "Major", 0);
             if( null != majorObj )
             {
                 major = (int)majorObj;
             }
-            object minorObj = Microsoft.Win32.Registry.GetValue(key, "Minor", 0);
+            object minorObj = Microsoft.Win32.Registry.GetValue(RUNTIME_REG_KEY, "Minor", 0);
             if( null != minorObj )
             {
                 minor = (int)minorObj;
