@@ -30,7 +30,7 @@ namespace SecondaryRestoreServer
 	    {
 			this.label1 = new System.Windows.Forms.Label();
 			this.progressBar1 = new System.Windows.Forms.ProgressBar();
-			System.ComponentModel.ComponentResourceManager appIcon =
+			System.ComponentModel.ComponentResourceManager resources =
 				new System.ComponentModel.ComponentResourceManager(typeof(ProgressWindow));
 			this.SuspendLayout();
 	
@@ -51,7 +51,7 @@ namespace SecondaryRestoreServer
 			this.ClientSize = new System.Drawing.Size(353, 130);
 			this.Controls.Add(this.progressBar1);
 			this.Controls.Add(this.label1);
-			this.Icon = ((System.Drawing.Icon)(appIcon.GetObject("$this.Icon")));
+			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.Name = "ProgressWindow";
 			this.Text = "Secondary Restore Server Installer";
 			this.ResumeLayout(false);
